@@ -163,7 +163,7 @@ namespace Braroro.Elvovia.TC.Omnia.AlarmManagerClient
                                                                               .AreParametersEquals(
                                                                                   incomingAlarm.Parameters?.Where(p =>
                                                                                           !p.Key.Equals("AlarmType"))
-                                                                                      .ToList()));
+                                                                                      .ToList()) == true);
 
                             if (!incomingAlarm.EndTime.HasValue)
                             {
