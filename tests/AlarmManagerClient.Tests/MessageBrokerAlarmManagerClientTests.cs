@@ -54,6 +54,9 @@ namespace AlarmManagerClient.Tests
 
             Assert.Equal(new[] { "FAN", "LOW_POWER" }, Codes(setup.SentAlarms));
             Assert.Equal(new[] { "LOW_POWER" }, Codes(setup.Client.GetCurrentOpenedAlarmsCopy(Inverter).Alarms));
+
+            setup.Client.SendSnapshots(new[] { NewAlarm("unknown", "NO_DATA"), NewAlarm(Meter, "NO_DATA") }, new[] { "alarms" });
+            Assert.Equal(new[] { "unknown", Meter }, setup.Sent[1].AssetAlarms.Select(aa => aa.AssetUid));
         }
 
         [Fact]

@@ -46,6 +46,10 @@ namespace Braroro.Elvovia.TC.Omnia.AlarmManagerClient
         private bool IsSystemAlarm(Alarm a)
         {
             var asset = statusMap.Asset.Get(a.AssociatedAsset);
+            if (asset == null)
+            {
+                return false;
+            }
 
             if (!memoryCache.TryGetValue($"sysalarms_{asset.Type}", out List<AlarmCodes> codes))
             {
