@@ -25,7 +25,7 @@ namespace Braroro.Elvovia.TC.Omnia.AlarmManagerClient
         private readonly IStatusMap statusMap;
         private readonly IAlarmManagerClientSysAlarmsConfig sysAlarmsConfig;
         private readonly IAlarmManagerClientConfig clientConfig;
-        private readonly object lc = new object();
+        private readonly object syncRoot = new object();
 
         public MessageBrokerAlarmManagerClient(IMessageBroker messageBroker, IOpenedAlarmsRepository openedAlarms,
             IMapperResolver mapper, IAlarmAgent alarmAgent, IStatusMap statusMap,
@@ -133,7 +133,7 @@ namespace Braroro.Elvovia.TC.Omnia.AlarmManagerClient
 
         public void Merge(IEnumerable<Alarm> alarms, IEnumerable<string> topics)
         {
-            lock (lc)
+            lock (syncRoot)
             {
                 var toSend = new List<AssetAlarms>();
 
@@ -259,7 +259,7 @@ namespace Braroro.Elvovia.TC.Omnia.AlarmManagerClient
 
         public void SendSnapshots(IEnumerable<AssetAlarms> assetAlarms, IEnumerable<string> topics)
         {
-            lock (lc)
+            lock (syncRoot)
             {
                 var toSend = new List<AssetAlarms>();
                 foreach (var aa in mapper.Map<IEnumerable<AssetAlarms>>(assetAlarms))
