@@ -2,7 +2,6 @@ using Braroro.Elvovia.Libs.DependencyInjection;
 using Braroro.Elvovia.TC.Libs.Abstractions.Config;
 using Braroro.Elvovia.TC.Libs.Abstractions.Mapping;
 using Braroro.Elvovia.TC.Libs.MicroserviceChassis;
-using Braroro.Elvovia.TC.Omnia.AlarmManagerClient;
 
 namespace Braroro.Elvovia.TC.Omnia.AlarmManagerClient
 {
